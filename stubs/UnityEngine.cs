@@ -173,11 +173,7 @@ namespace UnityEngine
             set => localPosition = m_Parent == null ? value : value - m_Parent.position;
         }
 
-        public Transform parent
-        {
-            get => m_Parent;
-            set => SetParent(value);
-        }
+        public Transform parent => m_Parent;
 
         public int childCount => m_Children.Count;
 
