@@ -62,6 +62,8 @@ public class Actor : Agent
         network_type = Random.Range(1, 3);
         network_type = 1; // for debbug the agent and the learning process
         targets = new List<GameObject>();
+        steps_without_building = 0;
+        previous_eval = 0f;
 
 
         int input_x, input_z;
@@ -212,7 +214,7 @@ public class Actor : Agent
     }
 
     /// <summary>
-    /// True when no child of the zone lies closer than radius; Distance includes y, so an object's
+    /// True when no active child of the zone lies closer than radius; Distance includes y, so an object's
     /// height counts.
     /// </summary>
     public bool is_empty(Vector3 target_position, float radius)
@@ -220,7 +222,7 @@ public class Actor : Agent
         for (int i = 0; i < container.childCount; i++)
         {
             var o = container.GetChild(i);
-            if (Vector3.Distance(target_position, o.position) < radius)
+            if (o.gameObject.activeSelf && Vector3.Distance(target_position, o.position) < radius)
             {
                 return false;
             }
@@ -329,6 +331,8 @@ public class Actor : Agent
                 }
 
                 EndEpisode();
+                // The count below is the new episode's; from -1 it comes to 0, so its first step evaluates.
+                steps_without_building = -1;
             }
             else
             {

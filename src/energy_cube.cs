@@ -8,6 +8,7 @@ public class energy_cube : MonoBehaviour
 {
     public float threshold = 10.0f;
     public int energy;
+    private int cleared_frame;
 
     // Start is called before the first frame update
     void Start()
@@ -20,9 +21,11 @@ public class energy_cube : MonoBehaviour
         {
             var o = this.transform.parent.GetChild(i).gameObject;
             // Cubes at 100 are sources and keep their value.
-            if (o.GetComponent<energy_cube>().energy != 100)
+            // A cube is cleared once a frame, so what an earlier source spread this frame stays.
+            if (o.GetComponent<energy_cube>().energy != 100 && o.GetComponent<energy_cube>().cleared_frame != Time.frameCount)
             {
                 o.GetComponent<energy_cube>().energy = 0;
+                o.GetComponent<energy_cube>().cleared_frame = Time.frameCount;
             }
         }
     }

@@ -117,7 +117,8 @@ public class node_control : MonoBehaviour
         for (int i = 0; i < local_container.childCount; i++)
         {
             var o = local_container.GetChild(i).gameObject;
-            if (o != this.gameObject)
+            // Objects cleared at an episode's end are inactive until destroyed and link to nothing.
+            if (o != this.gameObject && o.activeSelf)
             {
                 // Substring(0, 4) throws for names shorter than four characters, so every zone
                 // child and its children need names of at least that length.

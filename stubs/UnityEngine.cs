@@ -216,6 +216,7 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
+            Time.frameCount++;
             foreach (MonoBehaviour behaviour in ActiveBehaviours()) Send(behaviour, "FixedUpdate");
 
             List<MonoBehaviour> behaviours = ActiveBehaviours();
@@ -284,6 +285,11 @@ namespace UnityEngine
                 }
             }
         }
+    }
+
+    public static class Time
+    {
+        public static int frameCount { get; internal set; }
     }
 
     public class CharacterController : Component

@@ -26,11 +26,17 @@ public class JobTests : SceneTest
         Assert.Same(zone, actor.source.transform.parent);
         Assert.Same(actor.source.transform.Find("node source").GetComponent<node_control>(), actor.source_spawn);
 
+        // The next source's node comes at (1, -2); a node of this episode lies next to it, at (2, -2).
+        Walk(new Vector3(2, 0, -2), false);
+        Press(KeyCode.Space);
+        Frames(1);
         GameObject old_source = actor.source;
         actor.EndEpisode();
-        Frames(1);
+        log.GetStringBuilder().Clear();
+        Frames(2);
         Assert.Null(old_source.transform.parent);
         Assert.Equal(actor.targets.Count + 1, zone.childCount);
+        Assert.Contains("evaluating", log.ToString());
     }
 
     [Fact]
@@ -80,6 +86,10 @@ public class JobTests : SceneTest
         Assert.Contains("early finish! bonus: ", log.ToString());
         Assert.NotSame(first_source, actor.source);
         Assert.Equal(0, actor.StepCount);
+
+        log.GetStringBuilder().Clear();
+        Frames(1);
+        Assert.Contains("evaluating", log.ToString());
     }
 
     [Fact]
@@ -134,5 +144,11 @@ public class JobTests : SceneTest
         Assert.Equal(new[] { 100, 99, 98, 0 }, energies);
         Assert.Equal(Color.yellow, cubes.GetChild(2).GetComponent<Renderer>().material.GetColor("_Color"));
         Assert.Equal(Color.gray, cubes.GetChild(3).GetComponent<Renderer>().material.GetColor("_Color"));
+
+        // A second source leaves the first one's spread in place.
+        cubes.GetChild(3).GetComponent<energy_cube>().energy = 100;
+        Frames(1);
+        for (int i = 0; i < 4; i++) energies[i] = cubes.GetChild(i).GetComponent<energy_cube>().energy;
+        Assert.Equal(new[] { 100, 99, 98, 100 }, energies);
     }
 }
