@@ -39,8 +39,7 @@ public class Actor : Agent
 
     public override void Initialize()
     {
-        CharacterController actor = GetComponent<CharacterController>();
-        this.controller = actor;
+        this.controller = GetComponent<CharacterController>();
         container = active_zone.transform;
     }
 
@@ -269,7 +268,7 @@ public class Actor : Agent
     private float Evaluate()
     {
         Debug.Log("evaluating");
-        source_spawn.propagate_energy((int)1001);
+        source_spawn.propagate_energy(1001);
         float cumulative_reward = 0f;
 
 
@@ -297,7 +296,7 @@ public class Actor : Agent
         if (total_powered_places > 0)
         {
             // Two of three powered gives 0.667.
-            cumulative_reward = (float)powered_places / (float)total_powered_places;
+            cumulative_reward = (float)powered_places / total_powered_places;
         }
 
         Debug.Log("cumulative_reward: " + cumulative_reward + " for of " + total_powered_places + " devices");

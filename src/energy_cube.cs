@@ -44,10 +44,9 @@ public class energy_cube : MonoBehaviour
             t_position.y = 0;
             t_target_position.y = 0;
             var dist = Vector3.Distance(t_position, t_target_position);
-            var distance = threshold;
             // Going on only into lower-energy cubes within threshold ends the recursion, since
             // each hop lowers the value by one.
-            if (dist < distance && o.GetComponent<energy_cube>().energy < this.energy)
+            if (dist < threshold && o.GetComponent<energy_cube>().energy < this.energy)
             {
                 o.GetComponent<energy_cube>().Propagate_Energy(this.energy - 1);
             }
