@@ -241,17 +241,17 @@ public class Actor : Agent
         position.y = 0;
         if (!is_empty(position, 1)) return false;
 
-        GameObject node_before = Instantiate(node_template, position, Quaternion.identity, container);
-        node_before.name = "node new";
+        GameObject new_node = Instantiate(node_template, position, Quaternion.identity, container);
+        new_node.name = "node new";
 
 
         if (network_type == 2)
         {
-            node_before.GetComponent<node_control>().one_direction_propagation = true;
+            new_node.GetComponent<node_control>().one_direction_propagation = true;
         }
         else
         {
-            node_before.GetComponent<node_control>().one_direction_propagation = false;
+            new_node.GetComponent<node_control>().one_direction_propagation = false;
         }
 
         return true;
